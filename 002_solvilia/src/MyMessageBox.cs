@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using CSkin;
 
 namespace solvilia
 {
@@ -21,5 +20,28 @@ namespace solvilia
         error,
         hint,
         question
+    }
+
+    /// <summary>
+    /// 模态对话框
+    /// </summary>
+    public static class MyMessageBox
+    {
+        public static MyMessageBoxStatus ShowWarning(string msg)
+        {
+            return Show(msg, MyMessageBoxStyle.warning);
+        }
+
+        public static MyMessageBoxStatus ShowError(string msg)
+        {
+            return Show(msg, MyMessageBoxStyle.error);
+        }
+
+        private static MyMessageBoxStatus Show(string msg, MyMessageBoxStyle style)
+        {
+            MessageBoxIcon icon = style == MyMessageBoxStyle.error ? MessageBoxIcon.Error : MessageBoxIcon.Warning;
+            DialogResult result = MessageBox.Show(msg, Properties.Resources.mStrName, MessageBoxButtons.OK, icon);
+            return result == DialogResult.OK ? MyMessageBoxStatus.OK : MyMessageBoxStatus.CANCEL;
+        }
     }
 }

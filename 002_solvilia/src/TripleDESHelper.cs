@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Parameters;
 
 namespace solvilia
 {
@@ -34,18 +36,10 @@ namespace solvilia
         /// <returns></returns>
         private static byte[] Encrypt(byte[] strArray, byte[] Key, byte[] IV)
         {
-            MemoryStream memoryStream = new MemoryStream();
-            SymmetricAlgorithm symmetricAlgorithm = new TripleDESCryptoServiceProvider();
-            symmetricAlgorithm.KeySize = 128;
-            symmetricAlgorithm.Mode = CipherMode.ECB;
-            symmetricAlgorithm.Padding = PaddingMode.Zeros;
-            CryptoStream cryptoStream = new CryptoStream(memoryStream, symmetricAlgorithm.CreateEncryptor(Key, IV), CryptoStreamMode.Write);
-            cryptoStream.Write(strArray, 0, strArray.Length);
-            cryptoStream.FlushFinalBlock();
-            byte[] byteArray = memoryStream.ToArray();
-            cryptoStream.Close();
-            memoryStream.Close();
-            return byteArray;
+            //ECB，补零到 8 字节整数倍
+            byte[] byteArray = new byte[(strArray.Length + 7) / 8 * 8];
+            Array.Copy(strArray, byteArray, strArray.Length);
+            return Process(true, byteArray, Key);
         }
 
         /// <summary>
@@ -59,22 +53,28 @@ namespace solvilia
         {
             try
             {
-                SymmetricAlgorithm mCrypto = new TripleDESCryptoServiceProvider();
-                mCrypto.KeySize = 128;
-                mCrypto.Mode = CipherMode.ECB;
-                mCrypto.Padding = PaddingMode.Zeros;
-                MemoryStream memStream = new MemoryStream(Value);
-                CryptoStream decStream = new CryptoStream(memStream, mCrypto.CreateDecryptor(Key, IV), CryptoStreamMode.Read);
-                byte[] data = new byte[Value.Length];
-                decStream.Read(data, 0, data.Length);
-                memStream.Close();
-                decStream.Close();
-                return data;
+                return Process(false, Value, Key);
             }
             catch (Exception error)
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// 3DES-EDE ECB 按块处理，长度须为 8 的整数倍。
+        /// 不用 TripleDESCryptoServiceProvider：Mono 的实现拒绝含弱 DES 子密钥的密钥（如 UID 后补零）
+        /// </summary>
+        private static byte[] Process(bool forEncryption, byte[] src, byte[] key)
+        {
+            IBlockCipher engine = new DesEdeEngine();
+            engine.Init(forEncryption, new KeyParameter(key));
+            byte[] data = new byte[src.Length];
+            for (int i = 0; i < src.Length; i += engine.GetBlockSize())
+            {
+                engine.ProcessBlock(src, i, data, i);
+            }
+            return data;
         }
     }
 }
