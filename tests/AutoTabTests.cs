@@ -137,5 +137,18 @@ namespace Security.Tests
             Said("noUserCard", 2);
             StopAndWaitForButton("mBtnInitUserAuto", Text("batchUser"));
         }
+
+        [Test]
+        public void ClosingTheWindowEndsTheBatchUserCardLoop()
+        {
+            Connect("mBtnInitDeviceAuto", "OnMouseDown");
+            ChooseBatchUserCards();
+            LayCard(FactoryCard(1));
+            Start("mBtnInitUserAuto", UserKey);
+            WaitFor(() => CardKey == UserKey, () => "the card to be issued");
+
+            Form.Close();
+            WaitFor(() => !Busy, () => "the loop to end with the window");
+        }
     }
 }

@@ -49,8 +49,11 @@ namespace Security.Tests
             SetField("mIsAutoWriteSubCard", false);
             SetField("mIsAutoWriteUserCard", false);
             WaitFor(() => !Busy, () => "the jobs to end");
-            Form.Close();
-            Form.Dispose();
+            if (!Form.IsDisposed)
+            {
+                Form.Close();
+                Form.Dispose();
+            }
             mBoxCloser.Dispose();
         }
 

@@ -1264,6 +1264,7 @@ namespace solvilia
             lock (mLockObject)
             {
                 this.mIsAutoWriteSubCard = false;
+                this.mIsAutoWriteUserCard = false;
                 this.mIsClosing = true;
             }
             System.Threading.Thread.Sleep(100);

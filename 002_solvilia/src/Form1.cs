@@ -1468,6 +1468,7 @@ namespace solvilia
             lock (mLockObject)
             {
                 mIsAutoWriteSubCard = false;
+                mIsAutoWriteUserCard = false;
                 mIsClosing = true;
             }
             Thread.Sleep(100);
