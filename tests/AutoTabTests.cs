@@ -12,12 +12,6 @@ namespace Security.Tests
         {
         }
 
-        private void ChooseBatchUserCards()
-        {
-            Get<RadioButton>("radioButton2").PerformClick();
-            Application.DoEvents();
-        }
-
         private void Start(string button, string key)
         {
             Type("mTextUserKeyAuto", key);
@@ -66,13 +60,12 @@ namespace Security.Tests
         [Test]
         public void RadiosSwitchWhichButtonsAreEnabled()
         {
-            ChooseBatchUserCards();
+            Choose("radioButton2");
             Assert.IsFalse(Get<Control>("mBtnInitSamAuto").Enabled);
             Assert.IsTrue(Get<Control>("mBtnInitSubCard1").Enabled);
             Assert.IsTrue(Get<Control>("mBtnInitUserAuto").Enabled);
 
-            Get<RadioButton>("mRBtnInitSubCard").PerformClick();
-            Application.DoEvents();
+            Choose("mRBtnInitSubCard");
             Assert.IsTrue(Get<Control>("mBtnInitSamAuto").Enabled);
             Assert.IsFalse(Get<Control>("mBtnInitSubCard1").Enabled);
             Assert.IsFalse(Get<Control>("mBtnInitUserAuto").Enabled);
@@ -94,7 +87,7 @@ namespace Security.Tests
         public void OneSubCardIsInitedAndMade()
         {
             Connect("mBtnInitDeviceAuto", "OnMouseDown");
-            ChooseBatchUserCards();
+            Choose("radioButton2");
             Start("mBtnInitSubCard1", UserKey);
             Said("initSubCardDone");
         }
@@ -103,7 +96,7 @@ namespace Security.Tests
         public void BatchUserCardsIssuesEachNewCardOnce()
         {
             Connect("mBtnInitDeviceAuto", "OnMouseDown");
-            ChooseBatchUserCards();
+            Choose("radioButton2");
             string[] first = FactoryCard(1);
             LayCard(first);
             Start("mBtnInitUserAuto", UserKey);
@@ -131,7 +124,7 @@ namespace Security.Tests
         public void BatchUserCardsCountsTheMissesWithNoCard()
         {
             Connect("mBtnInitDeviceAuto", "OnMouseDown");
-            ChooseBatchUserCards();
+            Choose("radioButton2");
             Start("mBtnInitUserAuto", UserKey);
             Said("noUserCard", 1);
             Said("noUserCard", 2);
@@ -142,7 +135,7 @@ namespace Security.Tests
         public void ClosingTheWindowEndsTheBatchUserCardLoop()
         {
             Connect("mBtnInitDeviceAuto", "OnMouseDown");
-            ChooseBatchUserCards();
+            Choose("radioButton2");
             LayCard(FactoryCard(1));
             Start("mBtnInitUserAuto", UserKey);
             WaitFor(() => CardKey == UserKey, () => "the card to be issued");

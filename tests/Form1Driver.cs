@@ -102,6 +102,12 @@ namespace Security.Tests
             Application.DoEvents();
         }
 
+        protected void Choose(string radioButton)
+        {
+            Get<RadioButton>(radioButton).PerformClick();
+            Application.DoEvents();
+        }
+
         protected void Type(string textBox, string text)
         {
             Get<TextBox>(textBox).Text = text;
@@ -166,11 +172,6 @@ namespace Security.Tests
             }
         }
 
-        protected static string Hex(string ascii)
-        {
-            return string.Concat(ascii.Select(c => ((int)c).ToString("X2")));
-        }
-
         /// <summary>The running card number as data bytes 16–23 hold it.</summary>
         protected static string CardNumber(ulong number)
         {
@@ -182,7 +183,6 @@ namespace Security.Tests
             ["001"] = new Dictionary<string, string>
             {
                 ["name"] = "国密发卡软件",
-                ["factoryKey"] = "FACTORY-KEY-0000",
                 ["connected"] = "连接成功 ！",
                 ["configMissing"] = "未找到配置文件 ！",
                 ["notConnected"] = "设备未连接，请链接设备 ！",
@@ -208,7 +208,6 @@ namespace Security.Tests
             ["002"] = new Dictionary<string, string>
             {
                 ["name"] = "国密发卡软件",
-                ["factoryKey"] = "DEFAULT-KEY-0000",
                 ["connected"] = "Connect successful！",
                 ["configMissing"] = "Configuration file not found！",
                 ["notConnected"] = "Device is not connected, please connect device！",

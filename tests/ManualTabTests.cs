@@ -87,12 +87,6 @@ namespace Security.Tests
             CollectionAssert.AreEqual(untagged, Card);
         }
 
-        private void ChooseRecover()
-        {
-            Get<RadioButton>("mRBtnRecoverCard").PerformClick();
-            Application.DoEvents();
-        }
-
         private void RecoverAndWait(string oldKey)
         {
             Type("mTextUserKey", oldKey);
@@ -105,7 +99,7 @@ namespace Security.Tests
         {
             string[] factory = FactoryCard(2);
             LayCard(new[] { factory[0], UserKey, factory[2] });
-            ChooseRecover();
+            Choose("mRBtnRecoverCard");
             Assert.IsTrue(Get<Control>("mBtnRecoverCard").Visible);
             Assert.IsFalse(Get<Control>("mBtnInitSam").Visible);
             Assert.AreEqual(Text("waterOldKey"), Get<SkinWaterTextBox>("mTextUserKey").WaterText);
@@ -113,11 +107,10 @@ namespace Security.Tests
             RecoverAndWait(UserKey);
             Said("userCardMade");
             string[] card = Card;
-            Assert.AreEqual(Hex(Text("factoryKey")), card[1]);
+            Assert.AreEqual(factory[1], card[1], "back under the factory key");
             Assert.AreEqual(factory[2].Substring(48, 16), card[2].Substring(48, 16));
 
-            Get<RadioButton>("mRBtnIssueCard").PerformClick();
-            Application.DoEvents();
+            Choose("mRBtnIssueCard");
             Assert.IsTrue(Get<Control>("mBtnInitSam").Visible);
             Assert.IsFalse(Get<Control>("mBtnRecoverCard").Visible);
             Assert.AreEqual(Text("waterKey"), Get<SkinWaterTextBox>("mTextUserKey").WaterText);
@@ -126,9 +119,10 @@ namespace Security.Tests
         [Test]
         public void RecoverChecksLeaveTheCardAsItWas()
         {
-            string[] issued = { FactoryCard(2)[0], UserKey, FactoryCard(2)[2] };
+            string[] factory = FactoryCard(2);
+            string[] issued = { factory[0], UserKey, factory[2] };
             LayCard(issued);
-            ChooseRecover();
+            Choose("mRBtnRecoverCard");
 
             RecoverAndWait(UserKey.Substring(2));
             Said("oldKeyLength");
