@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using NUnit.Framework;
 
@@ -90,6 +91,27 @@ namespace Security.Tests
             Choose("radioButton2");
             Start("mBtnInitSubCard1", UserKey);
             Said("initSubCardDone");
+        }
+
+        [DllImport("MUR200.dll")]
+        private static extern int MUR200Open(int index);
+
+        [DllImport("MUR200.dll")]
+        private static extern uint ReadUserCard(byte sourceSam, byte targetSam, byte[] data);
+
+        [Test]
+        public void OneSubCardIsMadeWhenTheMotherCardIsMadeAgainFirst()
+        {
+            Connect("mBtnInitDeviceAuto", "OnMouseDown");
+            MUR200Open(0);
+            Choose("radioButton2");
+            Start("mBtnInitSubCard1", UserKey);
+            Said("initSubCardDone");
+            WaitFor(() => !Busy, () => "the sub card job to end");
+
+            string[] card = FactoryCard(1);
+            LayCard(new[] { card[0], UserKey, card[2] });
+            Assert.AreEqual(0u, ReadUserCard(1, 2, new byte[255]), "the sub card reads a card made under the user key");
         }
 
         [Test]

@@ -289,6 +289,7 @@ namespace solvilia
             }
             mHandleThreadStep = 1;
             mIsInitSubCard = false;
+            mIsRuning = true;
             Thread thread = new Thread(new ThreadStart(HandleThread));
             thread.Start();
             WriteLogcat("开始初始化SAM卡，请稍等 ...", 0);
@@ -704,6 +705,7 @@ namespace solvilia
                 MyMessageBox.ShowError("输入错误，请输入16进制数 ！");
                 return;
             }
+            mIsInitSubCard = true;
             Thread thread = new Thread(new ThreadStart(InitSubCardThread));
             thread.Start();
         }
@@ -734,17 +736,23 @@ namespace solvilia
                     }
                     else
                     {
-                        ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 20, 1, 1);
-                        WriteLogcat("初始化子卡成功！", 0);
+                        System.Threading.Thread.Sleep(300);
+                        if (OnMakeSam(mSeeanKey, true) == 0)
+                        {
+                            ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 20, 1, 1);
+                            WriteLogcat("初始化子卡成功！", 0);
+                        }
                     }
                 }
             }
             else
             {
                 System.Threading.Thread.Sleep(300);
-                OnMakeSam(mSeeanKey, true);
-                ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 20, 1, 1);
-                WriteLogcat("初始化子卡成功！", 0);
+                if (OnMakeSam(mSeeanKey, true) == 0)
+                {
+                    ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 20, 1, 1);
+                    WriteLogcat("初始化子卡成功！", 0);
+                }
             }
             lock (mLockObject)
             {
@@ -1256,7 +1264,9 @@ namespace solvilia
         private void mLabAbout_MouseLeave(object sender, EventArgs e)
         {
             mLabAbout.ForeColor = Color.Gray;
-            mLabAbout.Font = new Font(mLabAbout.Font, FontStyle.Regular);
+            Font font = mLabAbout.Font;
+            mLabAbout.ResetFont();
+            if (font != mLabAbout.Font) font.Dispose();
         }
 
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
@@ -1319,6 +1329,11 @@ namespace solvilia
                     MessageBox.Show("正在回收卡片中，请稍等 ...");
                     return;
                 }
+                if (mIsInitSubCard)
+                {
+                    MessageBox.Show("正在初始化子卡，请稍等 ...");
+                    return;
+                }
                 if (mIsAutoWriteSubCard)
                 {
                     MessageBox.Show("正在批量初始化子卡中，请稍等 ...");
@@ -1357,6 +1372,7 @@ namespace solvilia
                 MyMessageBox.ShowError("未找到配置文件 ！");
                 return;
             }
+            mIsRecovery = true;
             Thread thread = new Thread(new ThreadStart(RecoveryUserCardThread));
             thread.Start();
         }

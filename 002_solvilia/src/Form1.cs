@@ -333,6 +333,7 @@ namespace solvilia
 
             this.mHandleThreadStep = 1;
             this.mIsInitSubCard = false;
+            this.mIsRuning = true;
             Thread mThread = new Thread(new ThreadStart(this.HandleThread));
             mThread.Start();
 
@@ -780,6 +781,7 @@ namespace solvilia
                 return;
             }
 
+            this.mIsInitSubCard = true;
             Thread mThread = new Thread(new ThreadStart(this.InitSubCardThread));
             mThread.Start();
         }
@@ -813,10 +815,10 @@ namespace solvilia
                         return;
                     }
                 }
-                else
+                Thread.Sleep(300);
+                if (this.OnMakeSam(mSeeanKey, true) > 0)
                 {
-                    Thread.Sleep(300);
-                    this.OnMakeSam(mSeeanKey, true);
+                    return;
                 }
 
                 ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 20, 1, 1);
@@ -1458,7 +1460,12 @@ namespace solvilia
         private void mLabAbout_MouseLeave(object sender, EventArgs e)
         {
             this.mLabAbout.ForeColor = Color.Gray;
-            this.mLabAbout.Font = new Font(this.mLabAbout.Font, FontStyle.Regular);
+            Font font = this.mLabAbout.Font;
+            this.mLabAbout.ResetFont();
+            if (font != this.mLabAbout.Font)
+            {
+                font.Dispose();
+            }
         }
 
         #endregion
@@ -1525,6 +1532,11 @@ namespace solvilia
                     MessageBox.Show("Recycling card，please wait ...");
                     return;
                 }
+                if (mIsInitSubCard)
+                {
+                    MessageBox.Show("Initializing sub card，please wait ...");
+                    return;
+                }
                 if (mIsAutoWriteSubCard)
                 {
                     MessageBox.Show("Auto initializing sub card，please wait ...");
@@ -1567,6 +1579,7 @@ namespace solvilia
                 return;
             }
 
+            this.mIsRecovery = true;
             Thread mThread = new Thread(new ThreadStart(this.RecoveryUserCardThread));
             mThread.Start();
         }

@@ -186,6 +186,10 @@ namespace solvilia
                         strBuf = string.Empty;
                     }
                 }
+                if (!string.IsNullOrEmpty(strBuf))
+                {
+                    AyList.Add(strBuf);
+                }
 
                 if (AyList.Count > 0)
                 {
@@ -221,6 +225,7 @@ namespace solvilia
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                throw;
             }
 
             return sendBytes;

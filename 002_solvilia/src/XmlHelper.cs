@@ -177,7 +177,7 @@ namespace solvilia
                 {
                     XmlElement xmlElement = (XmlElement)xmlNode;
 
-                    if (xmlElement.InnerText.Equals(index.ToString()))
+                    if (xmlElement.Name.Equals("index") && xmlElement.InnerText.Equals(index.ToString()))
                     {
                         b = true;
                         break;
@@ -204,7 +204,7 @@ namespace solvilia
                 {
                     XmlElement xmlElement = (XmlElement)xmlNode;
 
-                    if (xmlElement.InnerText.Equals(index.ToString()))
+                    if (xmlElement.Name.Equals("index") && xmlElement.InnerText.Equals(index.ToString()))
                     {
                         b = true;
                         break;

@@ -2,7 +2,8 @@
  * Stand-in for MUR200.dll, the native library of the MUR200 card reader, which is a
  * device and not to be had here. It keeps the state of the reader, its two SAM slots
  * (mother card in slot 1, sub card in slot 2) and the user card on the reader, so that
- * Form1's own code can run. The user card is a text file named by MUR200_CARD, read
+ * Form1's own code can run. Opening the reader powers the SAM slots afresh: the mother
+ * card is to be made again. The user card is a text file named by MUR200_CARD, read
  * afresh on every call: line 1 the 4-byte UID, line 2 the 16-byte key the card was made
  * under (empty: none), line 3 its 255 data bytes, all in hex. Every call logs one line
  * to standard error. Built with gcc as libMUR200.so beside each program.
@@ -112,6 +113,8 @@ int MUR200Init(void)
 int MUR200Open(int index)
 {
     opened = 1;
+    motherMade = 0;
+    subKeyed = 0;
     fprintf(stderr, "MUR200Open index=%d -> 0\n", index);
     return 0;
 }
