@@ -179,7 +179,7 @@ namespace solvilia
                     }
                     strBuf += strValue.Substring(i, 1);
 
-                    if ((nCnt == nLength) || ((i == (strValue.Length - 1)) && (!(string.IsNullOrEmpty(strBuf)))))
+                    if (nCnt == nLength)
                     {
                         AyList.Add(strBuf);
                         nCnt = 0;
