@@ -39,7 +39,7 @@ namespace Security.Tests
             }
 
             Connect("mBtnInitDeviceAuto", "OnMouseDown");
-            Assert.IsTrue(Get<bool>("mIsConnectedDevice1"));
+            Assert.IsTrue(Get<bool>("mIsConnectedDeviceAuto"));
         }
 
         [Test]

@@ -29,7 +29,7 @@ namespace solvilia
         bool mIsClosing = false;
         bool mIsRuning = false;
         bool mIsRecovery = false;
-        bool mIsConnectedDevice1 = false;
+        bool mIsConnectedDeviceAuto = false;
         bool mIsInitSubCard = false;
         bool mIsAutoWriteUserCard = false;
         bool mIsAutoWriteSubCard = false;
@@ -41,17 +41,17 @@ namespace solvilia
         {
             InitializeComponent();
             mTimer2.Interval = 3456;
-            mTimer2.Elapsed += new System.Timers.ElapsedEventHandler(mTimer1_Tick);
+            mTimer2.Elapsed += new System.Timers.ElapsedEventHandler(mTimer2_Tick);
         }
 
-        void mTimer1_Tick(object sender, System.Timers.ElapsedEventArgs e)
+        void mTimer2_Tick(object sender, System.Timers.ElapsedEventArgs e)
         {
             mTimer2.Enabled = false;
             mTimer2.Stop();
-            WriteLogcat();
+            ClearLogcat();
         }
 
-        public void WriteLogcat()
+        public void ClearLogcat()
         {
             try
             {
@@ -61,7 +61,7 @@ namespace solvilia
                     {
                         if (mIsClosing) return;
                     }
-                    ClearLogcatDelegate d = new ClearLogcatDelegate(WriteLogcat);
+                    ClearLogcatDelegate d = new ClearLogcatDelegate(ClearLogcat);
                     this.Invoke(d, new object[] { });
                     return;
                 }
@@ -106,7 +106,7 @@ namespace solvilia
             }
         }
 
-        private void mBtnInitDevice_MouseUp(object sender, MouseEventArgs e)
+        private void mBtnInitDeviceAuto_MouseDown(object sender, MouseEventArgs e)
         {
             lock (mLockObject)
             {
@@ -152,10 +152,10 @@ namespace solvilia
             ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 20, 1, 1);
             OnMakeMotherCard();
             mIsConnectedDevice = true;
-            mIsConnectedDevice1 = true;
+            mIsConnectedDeviceAuto = true;
         }
 
-        private void mBtnInitDevice_MouseUp1(object sender, MouseEventArgs e)
+        private void mBtnInitDevice_MouseUp(object sender, MouseEventArgs e)
         {
             lock (mLockObject)
             {
@@ -580,7 +580,7 @@ namespace solvilia
         }
 
         private void mBtnInitSamAuto_MouseDown(object sender, MouseEventArgs e){
-            if (!mIsConnectedDevice1)
+            if (!mIsConnectedDeviceAuto)
             {
                 MyMessageBox.ShowWarning("设备未连接，请链接设备 ！");
                 return;
@@ -649,7 +649,7 @@ namespace solvilia
         }
 
         private void mBtnInitSubCard1_MouseDown(object sender, MouseEventArgs e){
-            if (!mIsConnectedDevice1)
+            if (!mIsConnectedDeviceAuto)
             {
                 MyMessageBox.ShowWarning("设备未连接，请链接设备 ！");
                 return;
@@ -1061,7 +1061,7 @@ namespace solvilia
         }
 
         private void mBtnInitUserAuto_MouseDown(object sender, MouseEventArgs e){
-            if (!mIsConnectedDevice1)
+            if (!mIsConnectedDeviceAuto)
             {
                 MyMessageBox.ShowWarning("设备未连接，请链接设备 ！");
                 return;

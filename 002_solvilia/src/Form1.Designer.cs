@@ -267,7 +267,7 @@ namespace solvilia
             this.mBtnInitDevice.TabIndex = 0;
             this.mBtnInitDevice.Text = "1. Connect device";
             this.mBtnInitDevice.UseVisualStyleBackColor = false;
-            this.mBtnInitDevice.MouseUp += new System.Windows.Forms.MouseEventHandler(this.mBtnInitDevice_MouseUp1);
+            this.mBtnInitDevice.MouseUp += new System.Windows.Forms.MouseEventHandler(this.mBtnInitDevice_MouseUp);
             // 
             // skinTabPage2
             // 
@@ -435,7 +435,7 @@ namespace solvilia
             this.mBtnInitDeviceAuto.TabIndex = 4;
             this.mBtnInitDeviceAuto.Text = "1. Connect device";
             this.mBtnInitDeviceAuto.UseVisualStyleBackColor = false;
-            this.mBtnInitDeviceAuto.MouseDown += new System.Windows.Forms.MouseEventHandler(this.mBtnInitDevice_MouseUp);
+            this.mBtnInitDeviceAuto.MouseDown += new System.Windows.Forms.MouseEventHandler(this.mBtnInitDeviceAuto_MouseDown);
             // 
             // mLabTitle
             // 

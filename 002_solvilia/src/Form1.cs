@@ -31,7 +31,7 @@ namespace solvilia
         private bool mIsClosing = false;
         private bool mIsRuning = false;
         private bool mIsRecovery = false;
-        private bool mIsConnectedDevice1 = false;
+        private bool mIsConnectedDeviceAuto = false;
 
         private bool mIsInitSubCard = false;
         private bool mIsAutoWriteUserCard = false;
@@ -43,7 +43,7 @@ namespace solvilia
         private delegate void DelegateShowMessage(int msgWhat, string msg);
         private delegate void DelegateWriteLogcat(string logcat, int flag);
 
-        public void WriteLogcat()
+        public void ClearLogcat()
         {
             try
             {
@@ -57,7 +57,7 @@ namespace solvilia
                         }
                     }
 
-                    ClearLogcatDelegate dele = new ClearLogcatDelegate(WriteLogcat);
+                    ClearLogcatDelegate dele = new ClearLogcatDelegate(ClearLogcat);
                     Invoke(dele);
                 }
                 else
@@ -122,20 +122,20 @@ namespace solvilia
             this.skinTabControl1.SelectedIndex = 0;
 
             mTimer2.Interval = 3456;
-            mTimer2.Elapsed += new System.Timers.ElapsedEventHandler(mTimer1_Tick);
+            mTimer2.Elapsed += new System.Timers.ElapsedEventHandler(mTimer2_Tick);
         }
 
-        private void mTimer1_Tick(object sender, System.Timers.ElapsedEventArgs e)
+        private void mTimer2_Tick(object sender, System.Timers.ElapsedEventArgs e)
         {
             mTimer2.Enabled = false;
             mTimer2.Stop();
-            WriteLogcat();
+            ClearLogcat();
         }
         #endregion
 
         #region 处理连接设备按钮
 
-        private void mBtnInitDevice_MouseUp(object sender, MouseEventArgs e)
+        private void mBtnInitDeviceAuto_MouseDown(object sender, MouseEventArgs e)
         {
             lock (mLockObject)
             {
@@ -183,11 +183,11 @@ namespace solvilia
             }
 
             OnMakeMotherCard();
-            this.mIsConnectedDevice1 = true;
+            this.mIsConnectedDeviceAuto = true;
             this.mIsConnectedDevice = true;
         }
 
-        private void mBtnInitDevice_MouseUp1(object sender, MouseEventArgs e)
+        private void mBtnInitDevice_MouseUp(object sender, MouseEventArgs e)
         {
             lock (mLockObject)
             {
@@ -650,7 +650,7 @@ namespace solvilia
 
         private void mBtnInitSamAuto_MouseDown(object sender, MouseEventArgs e)
         {
-            if (!mIsConnectedDevice1)
+            if (!mIsConnectedDeviceAuto)
             {
                 MessageBox.Show("Device is not connected, please connect device！");
                 return;
@@ -722,7 +722,7 @@ namespace solvilia
 
         private void mBtnInitSubCard1_MouseDown(object sender, MouseEventArgs e)
         {
-            if (!mIsConnectedDevice1)
+            if (!mIsConnectedDeviceAuto)
             {
                 MessageBox.Show("Device is not connected, please connect device！");
                 return;
@@ -835,7 +835,7 @@ namespace solvilia
 
         private void mBtnInitUserAuto_MouseDown(object sender, MouseEventArgs e)
         {
-            if (!mIsConnectedDevice1)
+            if (!mIsConnectedDeviceAuto)
             {
                 MessageBox.Show("Device is not connected, please connect device！");
                 return;
