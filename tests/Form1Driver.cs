@@ -84,7 +84,7 @@ namespace Security.Tests
         {
             get
             {
-                return new[] { "mIsRuning", "mIsRecovery", "mIsInitSubCard", "mIsAutoWriteSubCard", "mIsAutoWriteUserCard" }.Any(Get<bool>);
+                return new[] { "mIsRunning", "mIsRecovery", "mIsInitSubCard", "mIsAutoWriteSubCard", "mIsAutoWriteUserCard" }.Any(Get<bool>);
             }
         }
 

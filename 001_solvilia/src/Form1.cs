@@ -27,14 +27,14 @@ namespace solvilia
         byte[] mDispersionFactorKey;
         ulong mUid = 1234567890;
         bool mIsClosing = false;
-        bool mIsRuning = false;
+        bool mIsRunning = false;
         bool mIsRecovery = false;
         bool mIsConnectedDeviceAuto = false;
         bool mIsInitSubCard = false;
         bool mIsAutoWriteUserCard = false;
         bool mIsAutoWriteSubCard = false;
         byte[] mCompleteUserCardNumber = new byte[4];
-        byte[] mSeeanKey;
+        byte[] mUserKey;
         public AboutForm _faceForm;
 
         public Form1()
@@ -110,7 +110,7 @@ namespace solvilia
         {
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("正在发卡中，请稍等 ...");
                     return;
@@ -159,7 +159,7 @@ namespace solvilia
         {
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("正在发卡中，请稍等 ...");
                     return;
@@ -232,7 +232,7 @@ namespace solvilia
         {
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("正在发卡中，请稍等 ...");
                     return;
@@ -280,7 +280,7 @@ namespace solvilia
             try
             {
                 string[] keyStrings = Util.StringToStringArray(this.mTextUserKey.Text.Trim(), 2);
-                this.mSeeanKey = Util.StringArrayToByteArray(keyStrings, keyStrings.Length);
+                this.mUserKey = Util.StringArrayToByteArray(keyStrings, keyStrings.Length);
             }
             catch
             {
@@ -289,7 +289,7 @@ namespace solvilia
             }
             mHandleThreadStep = 1;
             mIsInitSubCard = false;
-            mIsRuning = true;
+            mIsRunning = true;
             Thread thread = new Thread(new ThreadStart(HandleThread));
             thread.Start();
             WriteLogcat("开始初始化SAM卡，请稍等 ...", 0);
@@ -396,7 +396,7 @@ namespace solvilia
         {
         }
 
-        bool OnMakeUesrcard()
+        bool OnMakeUserCard()
         {
             uint ret = ApduHelper.STATUS_SUCCESS;
             byte[] number = new byte[4];
@@ -408,7 +408,7 @@ namespace solvilia
             }
 
             byte[] keys = new byte[255];
-            byte[] temp_3_bytes = Util.ASCStringToByteArray("CARDTAG3");
+            byte[] cardType = Util.ASCStringToByteArray("CARDTAG3");
             byte[] uids=new byte[8] ;
             ulong uids1 = mUid;
             for (int iI = 7; iI >= 0; iI--)
@@ -422,7 +422,7 @@ namespace solvilia
 
             //3DES 加密
             byte[] keyData = Util.HexStringToByteArray(Util.ByteArrayToHexString(number, 0, 4) + "000000000000000000000000");
-            byte[] testEncryptData = TripleDESHelper.TripleDESEncrypt(temp_3_bytes, keyData);
+            byte[] testEncryptData = TripleDESHelper.TripleDESEncrypt(cardType, keyData);
             Array.Copy(testEncryptData, 0, keys, 24, testEncryptData.Length);
 
             ret = ApduHelper.MakeUserCard(m_Source_SAM, m_Target_SAM, ref keys[0]);
@@ -484,7 +484,7 @@ namespace solvilia
         {
             lock (mLockObject)
             {
-                mIsRuning = true;
+                mIsRunning = true;
             }
             
             int step = mHandleThreadStep;
@@ -550,7 +550,7 @@ namespace solvilia
                             }
                             System.Threading.Thread.Sleep(300);
                             WriteLogcat("正在初始化子卡, 请稍等 ... ...", 0);
-                            if (OnMakeSam(mSeeanKey, true) == 0)
+                            if (OnMakeSam(mUserKey, true) == 0)
                             {
                                 byte[] dispersion_factor = new byte[16] { 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff };
                                 WriteLogcat("正在初始化用户卡, 请稍等 ...", 0);
@@ -566,7 +566,7 @@ namespace solvilia
                                 }
                                 System.Threading.Thread.Sleep(300);
                                 WriteLogcat("正在初始化用户卡, 请稍等 ... ...", 0);
-                                OnMakeUesrcard();
+                                OnMakeUserCard();
                                 break;
                             }
                         }
@@ -575,7 +575,7 @@ namespace solvilia
             }
             lock (mLockObject)
             {
-                mIsRuning = false;
+                mIsRunning = false;
             }
         }
 
@@ -587,7 +587,7 @@ namespace solvilia
             }
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("正在发卡中，请稍等 ...");
                     return;
@@ -627,7 +627,7 @@ namespace solvilia
                     try
                     {
                         string[] keyStrings = Util.StringToStringArray(this.mTextUserKeyAuto.Text.Trim(), 2);
-                        this.mSeeanKey = Util.StringArrayToByteArray(keyStrings, keyStrings.Length);
+                        this.mUserKey = Util.StringArrayToByteArray(keyStrings, keyStrings.Length);
                     }
                     catch
                     {
@@ -656,7 +656,7 @@ namespace solvilia
             }
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("正在发卡中，请稍等 ...");
                     return;
@@ -698,7 +698,7 @@ namespace solvilia
             try
             {
                 string[] keyStrings = Util.StringToStringArray(this.mTextUserKeyAuto.Text.Trim(), 2);
-                this.mSeeanKey = Util.StringArrayToByteArray(keyStrings, keyStrings.Length);
+                this.mUserKey = Util.StringArrayToByteArray(keyStrings, keyStrings.Length);
             }
             catch
             {
@@ -737,7 +737,7 @@ namespace solvilia
                     else
                     {
                         System.Threading.Thread.Sleep(300);
-                        if (OnMakeSam(mSeeanKey, true) == 0)
+                        if (OnMakeSam(mUserKey, true) == 0)
                         {
                             ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 20, 1, 1);
                             WriteLogcat("初始化子卡成功！", 0);
@@ -748,7 +748,7 @@ namespace solvilia
             else
             {
                 System.Threading.Thread.Sleep(300);
-                if (OnMakeSam(mSeeanKey, true) == 0)
+                if (OnMakeSam(mUserKey, true) == 0)
                 {
                     ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 20, 1, 1);
                     WriteLogcat("初始化子卡成功！", 0);
@@ -913,7 +913,7 @@ namespace solvilia
                     {
                         if (!mIsAutoWriteUserCard) goto GT_FINISH;
                     }
-                    if (OnMakeSam(mSeeanKey, false) > 0 && OnMakeSam(mSeeanKey, true) > 0)
+                    if (OnMakeSam(mUserKey, false) > 0 && OnMakeSam(mUserKey, true) > 0)
                         goto GT_FINISH;
                     WriteLogcat("正在发卡中，请稍等 ... ...", 0);
 
@@ -935,7 +935,7 @@ namespace solvilia
                         if (!mIsAutoWriteUserCard) goto GT_FINISH;
                     }
                     WriteLogcat("正在发卡中，请稍等 ..", 0);
-                    if (!OnMakeUesrcard())
+                    if (!OnMakeUserCard())
                         break;
                     notFoundCard = 0;
                     WriteLogcat("请替换卡片 ..", 0);
@@ -1046,9 +1046,9 @@ namespace solvilia
                 dispersion_factor[6] = 0xa1;
                 dispersion_factor[7] = 0xa2;
             }
-            if (mSeeanKey != null)
+            if (mUserKey != null)
             {
-                Array.Copy(mSeeanKey, 0, keys, 0, 16);
+                Array.Copy(mUserKey, 0, keys, 0, 16);
             }
             ret = ApduHelper.MakeSam(m_Source_SAM, m_Target_SAM, ref keys[0], ref dispersion_factor[0], 48, 0, 48);
             if (ret == ApduHelper.STATUS_SUCCESS)
@@ -1068,7 +1068,7 @@ namespace solvilia
             }
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("正在发卡中，请稍等 ...");
                     return;
@@ -1108,7 +1108,7 @@ namespace solvilia
                     try
                     {
                         string[] keyStrings = Util.StringToStringArray(this.mTextUserKeyAuto.Text.Trim(), 2);
-                        this.mSeeanKey = Util.StringArrayToByteArray(keyStrings, keyStrings.Length);
+                        this.mUserKey = Util.StringArrayToByteArray(keyStrings, keyStrings.Length);
                     }
                     catch
                     {
@@ -1289,7 +1289,7 @@ namespace solvilia
             mBtnInitSamAuto.Enabled=true;
             mBtnInitUserAuto.Enabled=false;
             mBtnInitSubCard1.Enabled=false;
-            ShowWindowss(true);
+            ShowWindows(true);
             this.mTextUserKey.Text = "";
         }
 
@@ -1298,17 +1298,17 @@ namespace solvilia
             this.mTextUserKey.Text = "";
             if (this.mRBtnIssueCard.Checked)
             {
-                ShowWindowss(true);
+                ShowWindows(true);
                 mTextUserKey.WaterText = "请输入16字节用户密钥";
             }
             else
             {
-                ShowWindowss(false);
+                ShowWindows(false);
                 mTextUserKey.WaterText = "请输入16字节旧用户密钥";
             }
         }
 
-        private void ShowWindowss(bool isShow)
+        private void ShowWindows(bool isShow)
         {
             mBtnInitDevice.Visible = isShow;
             mBtnInitSam.Visible = isShow;
@@ -1319,7 +1319,7 @@ namespace solvilia
         {
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("正在发卡中，请稍等 ...");
                     return;
@@ -1448,7 +1448,7 @@ namespace solvilia
                 }
             }
             System.Threading.Thread.Sleep(300);
-            OnMakeUesrcard();
+            OnMakeUserCard();
 
         GT_FINISH_STEP:
             lock (mLockObject)

@@ -26,10 +26,10 @@ namespace solvilia
         private System.Timers.Timer mTimer2 = new System.Timers.Timer();
 
         private byte[] mDispersionFactorKey;
-        private byte[] mSeeanKey;
+        private byte[] mUserKey;
 
         private bool mIsClosing = false;
-        private bool mIsRuning = false;
+        private bool mIsRunning = false;
         private bool mIsRecovery = false;
         private bool mIsConnectedDeviceAuto = false;
 
@@ -139,7 +139,7 @@ namespace solvilia
         {
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("Is issuing, please wait ...");
                     return;
@@ -191,7 +191,7 @@ namespace solvilia
         {
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("Is issuing, please wait ...");
                     return;
@@ -275,7 +275,7 @@ namespace solvilia
         {
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("Is issuing, please wait ...");
                     return;
@@ -323,7 +323,7 @@ namespace solvilia
             try
             {
                 String[] keyArray = Util.StringToStringArray(this.mTextUserKey.Text.Trim(), 2);
-                mSeeanKey = Util.StringArrayToByteArray(keyArray, keyArray.Length);
+                mUserKey = Util.StringArrayToByteArray(keyArray, keyArray.Length);
             }
             catch (Exception ex)
             {
@@ -333,7 +333,7 @@ namespace solvilia
 
             this.mHandleThreadStep = 1;
             this.mIsInitSubCard = false;
-            this.mIsRuning = true;
+            this.mIsRunning = true;
             Thread mThread = new Thread(new ThreadStart(this.HandleThread));
             mThread.Start();
 
@@ -445,7 +445,7 @@ namespace solvilia
         {
         }
 
-        private bool OnMakeUesrcard()
+        private bool OnMakeUserCard()
         {
             byte[] num = new byte[4];
             if (!GetUserCardNumber(num))
@@ -460,11 +460,11 @@ namespace solvilia
             byte[] cardType = Util.ASCStringToByteArray("USERCRD3");
             //该ID为用户自定义的，不能为空！
             byte[] subCardUid = new byte[8];
-            ulong tmeUid = mUid;
+            ulong tempUid = mUid;
             for (int i = 7; i >= 0; i--)
             {
-                subCardUid[i] = (byte)(tmeUid & 0xffUL);
-                tmeUid >>= 8;
+                subCardUid[i] = (byte)(tempUid & 0xffUL);
+                tempUid >>= 8;
             }
 
             //清空卡内容
@@ -473,8 +473,8 @@ namespace solvilia
 
             byte[] factorKey = Util.HexStringToByteArray(Util.ByteArrayToHexString(num, 0, 4) + "0123456789ABCDEF01234567");
 
-            byte[] cipheKey = TripleDESHelper.TripleDESEncrypt(cardType, factorKey);
-            Array.Copy(cipheKey, 0, bytes, 3 * 8, cipheKey.Length);
+            byte[] cipherKey = TripleDESHelper.TripleDESEncrypt(cardType, factorKey);
+            Array.Copy(cipherKey, 0, bytes, 3 * 8, cipherKey.Length);
 
             uint result = ApduHelper.MakeUserCard(m_Source_SAM, m_Target_SAM, ref bytes[0]);
             if (result != ApduHelper.STATUS_SUCCESS)
@@ -536,7 +536,7 @@ namespace solvilia
         {
             lock (mLockObject)
             {
-                mIsRuning = true;
+                mIsRunning = true;
             }
 
             try
@@ -606,7 +606,7 @@ namespace solvilia
 
                                     Thread.Sleep(300);
                                     this.WriteLogcat("Initialize the sub sam card, please wait ... .", 0);
-                                    if (this.OnMakeSam(mSeeanKey, true) <= 0)
+                                    if (this.OnMakeSam(mUserKey, true) <= 0)
                                     {
                                         byte[] bytes = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF
                                                                   , (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
@@ -626,7 +626,7 @@ namespace solvilia
                                         }
                                         Thread.Sleep(300);
                                         this.WriteLogcat("Initialize the user card, please wait ... ...", 0);
-                                        this.OnMakeUesrcard();
+                                        this.OnMakeUserCard();
                                     }
                                 }
                             }
@@ -639,7 +639,7 @@ namespace solvilia
             {
                 lock (mLockObject)
                 {
-                    mIsRuning = false;
+                    mIsRunning = false;
                 }
             }
         }
@@ -658,7 +658,7 @@ namespace solvilia
 
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("Is issuing, please wait ...");
                     return;
@@ -699,7 +699,7 @@ namespace solvilia
                     try
                     {
                         String[] keyArray = Util.StringToStringArray(this.mTextUserKeyAuto.Text.Trim(), 2);
-                        mSeeanKey = Util.StringArrayToByteArray(keyArray, keyArray.Length);
+                        mUserKey = Util.StringArrayToByteArray(keyArray, keyArray.Length);
                     }
                     catch (Exception ex)
                     {
@@ -730,7 +730,7 @@ namespace solvilia
 
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("Is issuing, please wait ...");
                     return;
@@ -773,7 +773,7 @@ namespace solvilia
             try
             {
                 String[] keyArray = Util.StringToStringArray(this.mTextUserKeyAuto.Text.Trim(), 2);
-                mSeeanKey = Util.StringArrayToByteArray(keyArray, keyArray.Length);
+                mUserKey = Util.StringArrayToByteArray(keyArray, keyArray.Length);
             }
             catch (Exception ex)
             {
@@ -816,7 +816,7 @@ namespace solvilia
                     }
                 }
                 Thread.Sleep(300);
-                if (this.OnMakeSam(mSeeanKey, true) > 0)
+                if (this.OnMakeSam(mUserKey, true) > 0)
                 {
                     return;
                 }
@@ -843,7 +843,7 @@ namespace solvilia
 
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("Is issuing, please wait ...");
                     return;
@@ -884,7 +884,7 @@ namespace solvilia
                     try
                     {
                         String[] keyArray = Util.StringToStringArray(this.mTextUserKeyAuto.Text.Trim(), 2);
-                        mSeeanKey = Util.StringArrayToByteArray(keyArray, keyArray.Length);
+                        mUserKey = Util.StringArrayToByteArray(keyArray, keyArray.Length);
                     }
                     catch (Exception ex)
                     {
@@ -935,8 +935,8 @@ namespace solvilia
                 return false;
             }
 
-            byte size = 0;
-            status = ApduHelper.PiccSelect(ApduHelper.SELECT_LEVEL_1, ref serialnr[0], ref size);
+            byte sak = 0;
+            status = ApduHelper.PiccSelect(ApduHelper.SELECT_LEVEL_1, ref serialnr[0], ref sak);
             if (status != ApduHelper.STATUS_SUCCESS)
             {
                 return false;
@@ -1118,7 +1118,7 @@ namespace solvilia
                             return;
                         }
                     }
-                    if (this.OnMakeSam(mSeeanKey, false) > 0 && this.OnMakeSam(mSeeanKey, true) > 0)
+                    if (this.OnMakeSam(mUserKey, false) > 0 && this.OnMakeSam(mUserKey, true) > 0)
                     {
                         break;
                     }
@@ -1149,7 +1149,7 @@ namespace solvilia
                     }
 
                     WriteLogcat("Is issuing, please wait ..", 0);
-                    if (!this.OnMakeUesrcard())
+                    if (!this.OnMakeUserCard())
                     {
                         return;
                     }
@@ -1275,9 +1275,9 @@ namespace solvilia
                 Array.Copy(mDispersionFactorKey, 0, factorKey, 0, 8);
             }
 
-            if (mSeeanKey != null)
+            if (mUserKey != null)
             {
-                Array.Copy(mSeeanKey, 0, subKey, 0, 16);
+                Array.Copy(mUserKey, 0, subKey, 0, 16);
             }
 
             result = ApduHelper.MakeSam(m_Source_SAM, m_Target_SAM, ref subKey[0], ref factorKey[0], 48, 0, 48);
@@ -1492,7 +1492,7 @@ namespace solvilia
             this.mBtnInitUserAuto.Enabled = false;
             this.mBtnInitSubCard1.Enabled = false;
 
-            this.ShowWindowss(true);
+            this.ShowWindows(true);
             this.mTextUserKey.Text = "";
         }
 
@@ -1501,17 +1501,17 @@ namespace solvilia
             this.mTextUserKey.Text = "";
             if (mRBtnIssueCard.Checked)
             {
-                this.ShowWindowss(true);
+                this.ShowWindows(true);
                 mTextUserKey.WaterText = "Please enter a 16-byte user key";
             }
             else
             {
-                this.ShowWindowss(false);
+                this.ShowWindows(false);
                 mTextUserKey.WaterText = "Please enter a 16-byte old user key";
             }
         }
 
-        private void ShowWindowss(bool isShow)
+        private void ShowWindows(bool isShow)
         {
             this.mBtnInitDevice.Visible = isShow;
             this.mBtnInitSam.Visible = isShow; ;
@@ -1522,7 +1522,7 @@ namespace solvilia
         {
             lock (mLockObject)
             {
-                if (mIsRuning)
+                if (mIsRunning)
                 {
                     MessageBox.Show("Is issuing, please wait ...");
                     return;
@@ -1678,7 +1678,7 @@ namespace solvilia
                 }
                 Thread.Sleep(300);
 
-                OnMakeUesrcard();
+                OnMakeUserCard();
             }
             finally
             {
