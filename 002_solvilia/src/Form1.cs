@@ -241,13 +241,13 @@ namespace solvilia
         private void OnMakeMotherCard()
         {
             uint result = 0;
-            byte[] mDeviceKey = new byte[16];
+            byte[] deviceKey = new byte[16];
             
-            result = ApduHelper.MakeMotherCard(ref mDeviceKey[0]);
+            result = ApduHelper.MakeMotherCard(ref deviceKey[0]);
             if (result != ApduHelper.STATUS_SUCCESS)
             {
                 Thread.Sleep(300);
-                result = ApduHelper.MakeMotherCard(ref mDeviceKey[0]);
+                result = ApduHelper.MakeMotherCard(ref deviceKey[0]);
                 if (result != ApduHelper.STATUS_SUCCESS)
                 {
                     ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 8, 1, 3);
@@ -334,8 +334,8 @@ namespace solvilia
             this.mHandleThreadStep = 1;
             this.mIsInitSubCard = false;
             this.mIsRunning = true;
-            Thread mThread = new Thread(new ThreadStart(this.HandleThread));
-            mThread.Start();
+            Thread thread = new Thread(new ThreadStart(this.HandleThread));
+            thread.Start();
 
             WriteLogcat("Start init sub card, please wait ...", 0);
         }
@@ -420,15 +420,15 @@ namespace solvilia
 
         private int OnMakeMotherCard2()
         {
-            byte[] mDeviceKey = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
+            byte[] deviceKey = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
 
-            uint result = ApduHelper.MakeMotherCard(ref mDeviceKey[0]);
+            uint result = ApduHelper.MakeMotherCard(ref deviceKey[0]);
             if (result == ApduHelper.STATUS_SUCCESS)
             {
                 return 0;
             }
 
-            result = ApduHelper.MakeMotherCard(ref mDeviceKey[0]);
+            result = ApduHelper.MakeMotherCard(ref deviceKey[0]);
             if (result == ApduHelper.STATUS_SUCCESS)
             {
                 return 0;
@@ -541,9 +541,9 @@ namespace solvilia
 
             try
             {
-                int mCanThreadStep = mHandleThreadStep;
+                int step = mHandleThreadStep;
                 uint result = 0;
-                switch (mCanThreadStep)
+                switch (step)
                 {
                     case 1:
                         {
@@ -710,8 +710,8 @@ namespace solvilia
                     this.mBtnInitSamAuto.Text = "Stop";
                     this.mBtnInitSamAuto.ForeColor = Color.Red;
                     this.mIsAutoWriteSubCard = true;
-                    Thread mThread = new Thread(new ThreadStart(this.AutoThread));
-                    mThread.Start();
+                    Thread thread = new Thread(new ThreadStart(this.AutoThread));
+                    thread.Start();
                 }
                 else
                 {
@@ -782,8 +782,8 @@ namespace solvilia
             }
 
             this.mIsInitSubCard = true;
-            Thread mThread = new Thread(new ThreadStart(this.InitSubCardThread));
-            mThread.Start();
+            Thread thread = new Thread(new ThreadStart(this.InitSubCardThread));
+            thread.Start();
         }
 
         private void InitSubCardThread()
@@ -895,8 +895,8 @@ namespace solvilia
                     this.mIsAutoWriteUserCard = true;
                     this.mBtnInitUserAuto.Text = "Stop";
                     this.mBtnInitUserAuto.ForeColor = Color.Red;
-                    Thread mThread = new Thread(new ThreadStart(this.AutoThreadForUser));
-                    mThread.Start();
+                    Thread thread = new Thread(new ThreadStart(this.AutoThreadForUser));
+                    thread.Start();
                 }
                 else
                 {
@@ -960,7 +960,7 @@ namespace solvilia
             int tryCount = 0;
             byte[] num = new byte[4];
             bool isCompleteUserCardNumber = false;
-            byte[] mTmpKey = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF
+            byte[] tmpKey = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF
                                     , (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
 
             this.WriteLogcat("Enter auto init user card mode ...", 0);
@@ -1126,10 +1126,10 @@ namespace solvilia
                     WriteLogcat("Is issuing, please wait ... ...", 0);
                     Thread.Sleep(300);
 
-                    result = ApduHelper.InitUserCard(m_Source_SAM, m_Target_SAM, ref mTmpKey[0]);
+                    result = ApduHelper.InitUserCard(m_Source_SAM, m_Target_SAM, ref tmpKey[0]);
                     if (result != ApduHelper.STATUS_SUCCESS)
                     {
-                        result = ApduHelper.InitUserCard(m_Source_SAM, m_Target_SAM, ref mTmpKey[0]);
+                        result = ApduHelper.InitUserCard(m_Source_SAM, m_Target_SAM, ref tmpKey[0]);
                         if (result != ApduHelper.STATUS_SUCCESS)
                         {
                             ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 8, 1, 3);
@@ -1231,16 +1231,16 @@ namespace solvilia
         private int OnMakeMotherCard2ForAuto()
         {
             uint result = 0;
-            byte[] mDeviceKey = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
+            byte[] deviceKey = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
 
-            result = ApduHelper.MakeMotherCard(ref mDeviceKey[0]);
+            result = ApduHelper.MakeMotherCard(ref deviceKey[0]);
             if (result == ApduHelper.STATUS_SUCCESS)
             {
                 return 0;
             }
 
             Thread.Sleep(300);
-            result = ApduHelper.MakeMotherCard(ref mDeviceKey[0]);
+            result = ApduHelper.MakeMotherCard(ref deviceKey[0]);
             if (result == ApduHelper.STATUS_SUCCESS)
             {
                 return 0;
@@ -1580,8 +1580,8 @@ namespace solvilia
             }
 
             this.mIsRecovery = true;
-            Thread mThread = new Thread(new ThreadStart(this.RecoveryUserCardThread));
-            mThread.Start();
+            Thread thread = new Thread(new ThreadStart(this.RecoveryUserCardThread));
+            thread.Start();
         }
 
         private void RecoveryUserCardThread()
