@@ -470,7 +470,7 @@ namespace solvilia
             //3DES 解密
             byte[] keyData = Util.HexStringToByteArray(Util.ByteArrayToHexString(uid, 0, 4) + "000000000000000000000000");
             byte[] testResult = TripleDESHelper.TripleDESDecrypt(Util.GetSubByteArray(keys, 24, 8), keyData);
-            if (!("CARDTAG3".Equals(Util.ByteArrayTOAscallString(testResult))))
+            if (!("CARDTAG3".Equals(Util.ByteArrayToAsciiString(testResult))))
             {
                 ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 8, 1, 3);
                 ShowMessage(0, "无效用户卡！");

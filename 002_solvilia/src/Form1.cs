@@ -522,7 +522,7 @@ namespace solvilia
             byte[] factorKey = Util.HexStringToByteArray(Util.ByteArrayToHexString(uid, 0, 4) + "0123456789ABCDEF01234567");
             byte[] decrypt = TripleDESHelper.TripleDESDecrypt(Util.GetSubByteArray(bytes, 3 * 8, 8), factorKey);
 
-            if (!("USERCRD3".Equals(Util.ByteArrayTOAscallString(decrypt))))
+            if (!("USERCRD3".Equals(Util.ByteArrayToAsciiString(decrypt))))
             {
                 ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 8, 1, 3);
                 WriteLogcat("Invalid user card！", 1);

@@ -90,11 +90,11 @@ namespace solvilia
         /// <summary>
         /// ASCII有效数据转换为字符串
         /// </summary>
-        /// <param name="ascallData"></param>
+        /// <param name="asciiData"></param>
         /// <returns></returns>
-        public static string ByteArrayTOAscallString(byte[] ascallData)
+        public static string ByteArrayToAsciiString(byte[] asciiData)
         {
-            return Encoding.ASCII.GetString(ascallData);
+            return Encoding.ASCII.GetString(asciiData);
         }
 
         /// <summary>
@@ -233,11 +233,11 @@ namespace solvilia
 
         /// <summary>
         /// 把byte数组转换为int, startOffset表示从某一位开始， 
-        /// 格式为String.ValueOf(ByteAarrayToInteger(inputStream, 1, 4) 
+        /// 格式为String.ValueOf(ByteArrayToInteger(inputStream, 1, 4) 
         /// </summary>
         /// <param name="args">byte b [] = [0x23,52,0x02,0x00,0x00] </param>
         /// <returns></returns>
-        public static uint ByteAarrayToInteger(byte[] inputStream, int startOffset, int length)
+        public static uint ByteArrayToInteger(byte[] inputStream, int startOffset, int length)
         {
             uint total = 0;
             if (length > 4)
@@ -254,7 +254,7 @@ namespace solvilia
             return total;
         }
 
-        public static byte[] IntgerToByteArray(uint value)
+        public static byte[] IntegerToByteArray(uint value)
         {
             byte[] outArray;
             int nlength = 0;

@@ -67,7 +67,7 @@ namespace solvilia
 
             return true;
         }
-        public bool LoadKDispersionKeyDocument(string xmlName)
+        public bool LoadDispersionKeyDocument(string xmlName)
         {
             mXmlFileName = xmlName;
             if (!File.Exists(xmlName))
@@ -95,7 +95,7 @@ namespace solvilia
             return true;
         }
 
-        public void AppendICReadordElement(int index, string time, string uid, string hex)
+        public void AppendICRecordElement(int index, string time, string uid, string hex)
         {
             XmlNode root = mXmlDoc.SelectSingleNode("ICCardRecord");
 
@@ -123,7 +123,7 @@ namespace solvilia
             mXmlDoc.Save(mXmlFileName);
         }
 
-        public void AppendIDReadordElement(int index, string time, string uid, string hex)
+        public void AppendIDRecordElement(int index, string time, string uid, string hex)
         {
             XmlNode root = mXmlDoc.SelectSingleNode("IDCardRecord");
 
@@ -166,7 +166,7 @@ namespace solvilia
             return root.ChildNodes.Count;
         }
 
-        public RecordBean GetICReacord(int index)
+        public RecordBean GetICRecord(int index)
         {
             RecordBean recordBean = null;
             XmlNodeList xmlNodeList = mXmlDoc.SelectSingleNode("ICCardRecord").ChildNodes;
@@ -193,7 +193,7 @@ namespace solvilia
 
             return recordBean;
         }
-        public RecordBean GetIDReacord(int index)
+        public RecordBean GetIDRecord(int index)
         {
             RecordBean recordBean = null;
             XmlNodeList xmlNodeList = mXmlDoc.SelectSingleNode("IDCardRecord").ChildNodes;
