@@ -342,8 +342,8 @@ namespace solvilia
 
         private uint OnMakeSam(byte[] key, bool isBeep)
         {
-            byte[] subKey = new byte[]{ (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF
-                                   , (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF};
+            byte[] subKey = new byte[]{ 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF
+                                   , 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF};
 
             byte[] factorKey = new byte[32];
 
@@ -420,7 +420,7 @@ namespace solvilia
 
         private int OnMakeMotherCard2()
         {
-            byte[] deviceKey = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
+            byte[] deviceKey = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
 
             uint result = ApduHelper.MakeMotherCard(ref deviceKey[0]);
             if (result == ApduHelper.STATUS_SUCCESS)
@@ -608,8 +608,8 @@ namespace solvilia
                                     this.WriteLogcat("Initialize the sub sam card, please wait ... .", 0);
                                     if (this.OnMakeSam(mUserKey, true) <= 0)
                                     {
-                                        byte[] bytes = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF
-                                                                  , (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
+                                        byte[] bytes = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF
+                                                                  , 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
 
                                         this.WriteLogcat("Initialize the user card, please wait ..", 0);
                                         Thread.Sleep(300);
@@ -912,7 +912,7 @@ namespace solvilia
                 return false;
             }
 
-            byte status = (byte)0;
+            byte status = 0;
             byte[] types = new byte[2];
             byte[] serialnr = new byte[4];
 
@@ -960,8 +960,8 @@ namespace solvilia
             int tryCount = 0;
             byte[] num = new byte[4];
             bool isCompleteUserCardNumber = false;
-            byte[] tmpKey = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF
-                                    , (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
+            byte[] tmpKey = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF
+                                    , 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
 
             this.WriteLogcat("Enter auto init user card mode ...", 0);
             try
@@ -1231,7 +1231,7 @@ namespace solvilia
         private int OnMakeMotherCard2ForAuto()
         {
             uint result = 0;
-            byte[] deviceKey = new byte[] { (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
+            byte[] deviceKey = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
 
             result = ApduHelper.MakeMotherCard(ref deviceKey[0]);
             if (result == ApduHelper.STATUS_SUCCESS)
@@ -1266,8 +1266,8 @@ namespace solvilia
         private int OnMakeSamForAuto()
         {
             uint result = 0;
-            byte[] subKey = new byte[]{ (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF
-                                   , (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF};
+            byte[] subKey = new byte[]{ 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF
+                                   , 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF};
             byte[] factorKey = new byte[32];
 
             if (mDispersionFactorKey != null)
@@ -1514,7 +1514,7 @@ namespace solvilia
         private void ShowWindows(bool isShow)
         {
             this.mBtnInitDevice.Visible = isShow;
-            this.mBtnInitSam.Visible = isShow; ;
+            this.mBtnInitSam.Visible = isShow;
             this.mBtnRecoverCard.Visible = !isShow;
         }
 
@@ -1604,8 +1604,8 @@ namespace solvilia
                 }
 
                 uint result = 0;
-                byte[] bytes = new byte[]{ (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF
-                                            , (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF };
+                byte[] bytes = new byte[]{ 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF
+                                            , 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
 
                 if (OnMakeMotherCard2() > 0)
                 {
@@ -1635,7 +1635,7 @@ namespace solvilia
                 WriteLogcat("Recycling card, please wait ... .", 0);
 
                 Thread.Sleep(300);
-                if ((this.CheckThisCardIsIssue(num) > 0))
+                if (this.CheckThisCardIsIssue(num) > 0)
                 {
                     return;
                 }

@@ -248,7 +248,7 @@ namespace solvilia
             for (int i = startOffset + 1; i < startOffset + length; i++)
             {
                 total = total << 8;
-                total = total + (uint)inputStream[i];
+                total = total + inputStream[i];
             }
 
             return total;
