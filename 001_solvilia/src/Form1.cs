@@ -136,7 +136,6 @@ namespace solvilia
                     return;
                 }
             }
-            XmlHelper xmlHelper = new XmlHelper();
             ApduHelper.MUR200Init();
             ApduHelper.MUR200Open(0);
             ApduHelper.PcdConfig(ApduHelper.ISO14443_TYPEA);
@@ -185,7 +184,6 @@ namespace solvilia
                     return;
                 }
             }
-            XmlHelper xmlHelper = new XmlHelper();
             ApduHelper.MUR200Init();
             ApduHelper.MUR200Open(0);
             ApduHelper.PcdConfig(ApduHelper.ISO14443_TYPEA);
@@ -451,10 +449,10 @@ namespace solvilia
             uint ret = ApduHelper.STATUS_SUCCESS;
             byte[] keys = new byte[255];
             ret = ApduHelper.ReadUserCard(m_Source_SAM, m_Target_SAM, ref keys[0]);
-            if (ret != 0)
+            if (ret != ApduHelper.STATUS_SUCCESS)
             {
                 ret = ApduHelper.ReadUserCard(m_Source_SAM, m_Target_SAM, ref keys[0]);
-                if (ret != 0)
+                if (ret != ApduHelper.STATUS_SUCCESS)
                 {
                     WriteLogcat("读卡失败，请放置用户卡或密钥错误！", 1);
 
@@ -1360,7 +1358,6 @@ namespace solvilia
                 MyMessageBox.ShowWarning("密钥输入错误，请输入16进制数字！");
                 return;
             }
-            XmlHelper xmlHelper = new XmlHelper();
             ApduHelper.MUR200Init();
             ApduHelper.MUR200Open(0);
             ApduHelper.PcdConfig(ApduHelper.ISO14443_TYPEA);

@@ -166,7 +166,6 @@ namespace solvilia
                 }
             }
 
-            XmlHelper xml = new XmlHelper();
             ApduHelper.MUR200Init();
             ApduHelper.MUR200Open(0);
             ApduHelper.PcdConfig(ApduHelper.ISO14443_TYPEA);
@@ -218,7 +217,6 @@ namespace solvilia
                 }
             }
 
-            XmlHelper xml = new XmlHelper();
             ApduHelper.MUR200Init();
             ApduHelper.MUR200Open(0);
             ApduHelper.PcdConfig(ApduHelper.ISO14443_TYPEA);
@@ -503,10 +501,10 @@ namespace solvilia
         {
             byte[] bytes = new byte[255];
             uint result = ApduHelper.ReadUserCard(m_Source_SAM, m_Target_SAM, ref bytes[0]);
-            if (result != 0)
+            if (result != ApduHelper.STATUS_SUCCESS)
             {
                 result = ApduHelper.ReadUserCard(m_Source_SAM, m_Target_SAM, ref bytes[0]);
-                if (result != 0)
+                if (result != ApduHelper.STATUS_SUCCESS)
                 {
                     ShowMessage(0, "Failed to read card, please place user card or key error!");
                     ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 8, 1, 3);
@@ -1425,8 +1423,6 @@ namespace solvilia
 
         #endregion
 
-        #region 新增加
-
         #region about
         public AboutForm _faceForm;
         public AboutForm FaceForm
@@ -1567,7 +1563,6 @@ namespace solvilia
             }
 
 
-            XmlHelper xml = new XmlHelper();
             ApduHelper.MUR200Init();
             ApduHelper.MUR200Open(0);
             ApduHelper.PcdConfig(ApduHelper.ISO14443_TYPEA);
@@ -1688,8 +1683,6 @@ namespace solvilia
                 }
             }
         }
-
-        #endregion
 
         #region 处理初始化子卡 点击事件
         private void mRBtnInitSubCard_Click(object sender, EventArgs e)
