@@ -407,16 +407,16 @@ namespace solvilia
 
             byte[] keys = new byte[255];
             byte[] cardType = Util.ASCStringToByteArray("CARDTAG3");
-            byte[] uids=new byte[8] ;
-            ulong uids1 = mUid;
+            byte[] subCardUid=new byte[8] ;
+            ulong tempUid = mUid;
             for (int iI = 7; iI >= 0; iI--)
             {
-                uids[iI] = (byte)(uids1 & 0xFF);
-                uids1 >>= 8;
+                subCardUid[iI] = (byte)(tempUid & 0xFF);
+                tempUid >>= 8;
             }
 
             Array.Clear(keys, 0, 16);
-            Array.Copy(uids, 0, keys, 16, 8);
+            Array.Copy(subCardUid, 0, keys, 16, 8);
 
             //3DES 加密
             byte[] keyData = Util.HexStringToByteArray(Util.ByteArrayToHexString(number, 0, 4) + "000000000000000000000000");
