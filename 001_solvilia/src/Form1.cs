@@ -728,22 +728,10 @@ namespace solvilia
                 else
                 {
                     System.Threading.Thread.Sleep(300);
-                    if (OnInitSam2(true) > 0)
-                    {
-
-                    }
-                    else
-                    {
-                        System.Threading.Thread.Sleep(300);
-                        if (OnMakeSam(mUserKey, true) == 0)
-                        {
-                            ApduHelper.SetIO((byte)(ApduHelper.BEEP | ApduHelper.LED_G), 20, 1, 1);
-                            WriteLogcat("初始化子卡成功！", 0);
-                        }
-                    }
+                    ret = (uint)OnInitSam2(true);
                 }
             }
-            else
+            if (ret == ApduHelper.STATUS_SUCCESS)
             {
                 System.Threading.Thread.Sleep(300);
                 if (OnMakeSam(mUserKey, true) == 0)
